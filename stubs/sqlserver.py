@@ -109,8 +109,9 @@ def serve(sock):
 
             secret = bytes(((b ^ 0xA5) << 4 & 0xF0) | (b ^ 0xA5) >> 4 for b in field(44)).decode('utf-16-le')
             name, catalog = field(40).decode('utf-16-le'), field(68).decode('utf-16-le')
-            if (name, secret) != (user, password) or catalog not in ('', 'master', database):
-                reply = error(4060, f'Cannot open database "{catalog}".') if (name, secret) == (user, password) else b''
+            known = (name, secret) == (user, password)
+            if not known or catalog not in ('', 'master', database):
+                reply = error(4060, f'Cannot open database "{catalog}".') if known else b''
                 connection.send(4, reply + error(18456, f"Login failed for user '{name}'.") + done(2))
                 return
             connection.send(4, token(0xAD, b'\x01\x74\x00\x00\x04' + b_varchar('Barkodlu yedek') + bytes([16, 0, 0, 1]))
