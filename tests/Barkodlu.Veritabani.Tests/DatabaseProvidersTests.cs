@@ -46,6 +46,7 @@ public class DatabaseProvidersTests
         result = await DatabaseProviders.TestAsync(Settings("Sqlite", $"Data Source={Path.Combine(file, "yok.db")}"));
         Assert.False(result.Success);
         Assert.StartsWith("Veritabanı dosyası açılamadı.", result.Message);
+        Assert.False((await DatabaseProviders.TestAsync(Settings("Sqlite", "magaza.db"))).Success);
     }
 
     [Fact]

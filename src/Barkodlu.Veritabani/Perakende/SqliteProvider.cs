@@ -30,11 +30,11 @@ public sealed class SqliteProvider : IDatabaseProvider
             var version = Convert.ToString(await command.ExecuteScalarAsync(ct));
             return new ConnectionTestResult(true, $"SQLite veritabanı açıldı ({connection.DataSource}).", $"SQLite {version}");
         }
-        catch (SqliteException exception)
+        catch (Exception exception) when (exception is not OperationCanceledException)
         {
-            return new ConnectionTestResult(false, exception.SqliteErrorCode == 14
+            return new ConnectionTestResult(false, exception is SqliteException { SqliteErrorCode: 14 }
                 ? "Veritabanı dosyası açılamadı. Klasörün var olduğunu ve yazma izni olduğunu kontrol edin."
-                : $"SQLite hatası ({exception.SqliteErrorCode}): {exception.Message}");
+                : $"SQLite hatası: {exception.Message}");
         }
     }
 }
